@@ -258,7 +258,7 @@ namespace mm50simple
                         xExecApp(@"optそのまま\optSmmsk.exe", "/S" + dn.id.ToString("000"), "そのまま集計ソフト");
                         break;
                     default:
-                        throw new ApplicationException(string.Format("ソフト種別「${0}」が間違っています。", appTitle));
+                        throw new ApplicationException(string.Format("ソフト種別「{0}」が間違っています。", appTitle));
                 }
             }
 
@@ -281,7 +281,7 @@ namespace mm50simple
 
                 if (System.IO.File.Exists(opth) == false)
                 {
-                    throw new ApplicationException(string.Format("${0}が見つかりません。（${1}）", title, opth));
+                    throw new ApplicationException(string.Format("{0}が見つかりません。（{1}）", title, opth));
                 }
                 System.Diagnostics.Process p = System.Diagnostics.Process.Start(opth, opt);
                 p.WaitForInputIdle(1000);

@@ -1,4 +1,4 @@
-using mm40.extension;
+using mm50simple.拡張;
 namespace mm50simple.拡張
 {
     public static class 団体拡張機能
