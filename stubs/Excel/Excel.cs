@@ -9,8 +9,6 @@ namespace Microsoft.Office.Interop.Excel
 {
     public class Application
     {
-        private bool xVisible = false;
-
         public Application()
         {
             Workbooks = new Workbooks(this);
@@ -20,12 +18,11 @@ namespace Microsoft.Office.Interop.Excel
 
         public Workbook ActiveWorkbook { get; internal set; }
 
+        /// <summary>Showing the application prints its active sheet, in place of Excel's window.</summary>
         public bool Visible
         {
-            get { return xVisible; }
             set
             {
-                xVisible = value;
                 if (value && ActiveWorkbook != null) ActiveWorkbook.ActiveSheet.doPrint();
             }
         }

@@ -355,7 +355,7 @@ namespace SqlServerStandIn
             w.Write(ms.ToArray());
         }
 
-        internal static void xBVarChar(BinaryWriter w, string s)
+        static void xBVarChar(BinaryWriter w, string s)
         {
             w.Write((byte)s.Length);
             w.Write(Encoding.Unicode.GetBytes(s));
