@@ -283,7 +283,7 @@ namespace SqlServerStandIn
 
                 for (int i = 0; i < results.Count; i++)
                 {
-                    results[i].doWrite(w, xCollation);
+                    results[i].doWrite(w);
                     xDone(w, doneToken, (ushort)(0x10 | (i < results.Count - 1 ? 0x01 : more)), results[i].Rows.Count, 0xC1);
                 }
                 if (results.Count == 0)
@@ -406,7 +406,7 @@ namespace SqlServerStandIn
             }
 
             /// <summary>COLMETADATA, then a ROW for each row.</summary>
-            public void doWrite(BinaryWriter w, byte[] collation)
+            public void doWrite(BinaryWriter w)
             {
                 w.Write((byte)0x81);
                 w.Write((ushort)xNames.Length);
@@ -419,7 +419,7 @@ namespace SqlServerStandIn
                         case cnInt: w.Write(new byte[] { 0x26, 4 }); break;
                         case cnBigint: w.Write(new byte[] { 0x26, 8 }); break;
                         case cnFloat: w.Write(new byte[] { 0x6D, 8 }); break;
-                        default: w.Write((byte)0xE7); w.Write((ushort)8000); w.Write(collation); break;
+                        default: w.Write((byte)0xE7); w.Write((ushort)8000); w.Write(xCollation); break;
                     }
                     xBVarChar(w, xNames[c]);
                 }
