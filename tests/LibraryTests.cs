@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using LibraryException;
 using mm50simple;
 using mm50simple.mmExcel;
@@ -106,7 +108,7 @@ namespace mm50.Tests
         }
 
         [Fact]
-        public void AssemblyInfoIsTheCallersOrTheLibrarysOwn()
+        public void AssemblyInfoIsTheCallersOrThePluginsOwn()
         {
             Assert.Equal("1.2.3.4", mm50DllUtils.myAppVersion());
             Assert.Equal("mm50 tests", mm50DllUtils.myAppTitle());
@@ -114,8 +116,20 @@ namespace mm50.Tests
             Assert.Equal(Path.GetDirectoryName(typeof(LibraryTests).Assembly.Location), dllPath.FolderPath());
 
             mmPlugin p = new mmPlugin();
-            Assert.Equal("mm50simple", p.タイトル);
-            Assert.StartsWith("拡張機能と関連ソフトのための共通ライブラリ", p.説明);
+            Assert.Equal("mm50 tests", p.タイトル);
+            Assert.Equal("tests of the three parts", p.説明);
+
+            // A plugin whose assembly has neither attribute.
+            TypeBuilder tb = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("無題"), AssemblyBuilderAccess.Run)
+                .DefineDynamicModule("無題").DefineType("mmPlugin", TypeAttributes.Public, typeof(mmPluginBase));
+            foreach (MethodInfo m in typeof(mmPluginBase).GetMethods())
+            {
+                if (m.IsAbstract) tb.DefineMethod(m.Name, MethodAttributes.Public | MethodAttributes.Virtual, m.ReturnType,
+                    Array.ConvertAll(m.GetParameters(), x => x.ParameterType)).GetILGenerator().Emit(OpCodes.Ret);
+            }
+            mmPluginBase bare = (mmPluginBase)Activator.CreateInstance(tb.CreateType());
+            Assert.Equal("", bare.タイトル);
+            Assert.Equal("", bare.説明);
             Assert.Equal(16, 実行環境.AppIcon.Width);
         }
 

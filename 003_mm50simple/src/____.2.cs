@@ -36,6 +36,7 @@ namespace mm50simple
             if (rk == null) return false;
 
             string path = (string)(rk.GetValue(regKey, ""));
+            rk.Close();
             if ( ! System.IO.Directory.Exists(path)) return false;
             path = path + mm40Name;
             if (!System.IO.File.Exists(path)) return false;
@@ -54,6 +55,7 @@ namespace mm50simple
             if (rk != null)
             {
                 string path = (string)(rk.GetValue(regKey, ""));
+                rk.Close();
                 if (System.IO.Directory.Exists(path))
                 {
                     path = path + mm40Name;
@@ -290,12 +292,13 @@ namespace mm50simple
             }
 
             /// <summary>
-            /// When the exe path is empty, GetDirectoryName does not give a usable folder, so the
-            /// later file check fails.
+            /// When the exe path is empty, the folder is empty too, so the later file check fails
+            /// with the not-found message.
             /// </summary>
             static string xGetMM40FolderPath()
             {
                 string exePath = 実行環境.getMm40ExePath();
+                if (exePath == "") return "";
                 return System.IO.Path.GetDirectoryName(exePath);
             }
         }

@@ -4,8 +4,8 @@ using System.Windows.Forms;
 namespace mm50simple
 {
     /// <summary>
-    /// Base for plugins; the title and description come from the attributes of the executing
-    /// assembly.
+    /// Base for plugins; the title and description come from the attributes of the plugin's own
+    /// assembly, empty where it has none.
     /// </summary>
     public abstract class mmPluginBase
     {
@@ -23,14 +23,14 @@ namespace mm50simple
 
         private string myAppTitle()
         {
-            var titles = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTitleAttribute));
-            return titles.Title;
+            var titles = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyTitleAttribute));
+            return titles == null ? "" : titles.Title;
         }
 
         private string myAppDesc()
         {
-            var titles = (System.Reflection.AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute));
-            return titles.Description;
+            var titles = (System.Reflection.AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyDescriptionAttribute));
+            return titles == null ? "" : titles.Description;
         }
 
 
