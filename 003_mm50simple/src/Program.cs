@@ -26,7 +26,7 @@ namespace mm50simple
             //データベースチェック
             try
             {
-                bool ブイ = mm40Database.ExistTable("mm40_団体");
+                mm40Database.ExistTable("mm40_団体");
             }
             catch (Exception ex)
             {
@@ -69,7 +69,7 @@ namespace mm50simple
             //データベースチェック
             try
             {
-                bool ブイ = mm40Database.ExistTable("mm40_団体");
+                mm40Database.ExistTable("mm40_団体");
             }
             catch (Exception ex)
             {

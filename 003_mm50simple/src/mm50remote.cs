@@ -30,7 +30,7 @@ namespace mm50simple
             try
             {
                 isConnect = false;
-                var dt = mm40Database.doSqlQuery("select SUSER_SNAME ()");
+                mm40Database.doSqlQuery("select SUSER_SNAME ()");
                 isConnect = true;
             }
             catch (Exception ex)

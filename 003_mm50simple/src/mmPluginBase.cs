@@ -23,14 +23,14 @@ namespace mm50simple
 
         private string myAppTitle()
         {
-            var titles = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyTitleAttribute));
-            return titles == null ? "" : titles.Title;
+            var title = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyTitleAttribute));
+            return title == null ? "" : title.Title;
         }
 
         private string myAppDesc()
         {
-            var titles = (System.Reflection.AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyDescriptionAttribute));
-            return titles == null ? "" : titles.Description;
+            var description = (System.Reflection.AssemblyDescriptionAttribute)System.Attribute.GetCustomAttribute(GetType().Assembly, typeof(System.Reflection.AssemblyDescriptionAttribute));
+            return description == null ? "" : description.Description;
         }
 
 

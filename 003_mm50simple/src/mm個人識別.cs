@@ -20,8 +20,7 @@ namespace mm50simple
             System.Data.DataTable dt = mm40Database.doSqlQuery(sql);
 
             string s = mm40Database.sqlCString(dt.Rows[0][0]).Trim();
-            string[] keys = s.Split('+');
-            return keys;
+            return s.Split('+');
         }
 
 
@@ -77,14 +76,11 @@ namespace mm50simple
 
 
         /// <summary>
-        /// Matches rows whose key columns equal those of checkup record mmID. The initial "1=0" is
-        /// always replaced.
+        /// Matches rows whose key columns equal those of checkup record mmID.
         /// </summary>
         static public string sqlWhere個人識別(mm団体 dn, int mmID)
         {
             //素のsql whereで使う場合
-            string sqlWhere = "1=0";
-
             string[] keys = xGet個人識別キー(dn);
 
 
@@ -106,8 +102,7 @@ namespace mm50simple
 
 
 
-            sqlWhere = string.Join(" and ", lst.ToArray());
-            return sqlWhere;
+            return string.Join(" and ", lst.ToArray());
         }
 
     }

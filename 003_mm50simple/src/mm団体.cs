@@ -80,8 +80,7 @@ namespace mm50simple
         /// </summary>
         public bool is突合実施()
         {
-            bool ret = false;
-            return ret;
+            return false;
         }
 
         public class rzTables

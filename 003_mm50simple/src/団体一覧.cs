@@ -14,9 +14,7 @@ namespace mm50simple
 
         public static DataTable get団体一覧()
         {
-            DataTable dt = mm40Database.doSqlQuery("select * from mm50_団体_v order by 団体_名称 ");
-
-            return dt;
+            return mm40Database.doSqlQuery("select * from mm50_団体_v order by 団体_名称 ");
         }
 
 
@@ -39,9 +37,7 @@ namespace mm50simple
                 throw new Exception("団体が登録されていません。");
             }
 
-            mm団体 ret = new mm団体(dt.Rows[0]);
-
-            return ret;
+            return new mm団体(dt.Rows[0]);
         }
 
         public static mm団体 get団体(int id)
@@ -57,8 +53,7 @@ namespace mm50simple
             {
                 throw new Exception("団体が登録されていません。");
             }
-            mm団体 ret = new mm団体(dt.Rows[0]);
-            return ret;
+            return new mm団体(dt.Rows[0]);
         }
 
         #endregion

@@ -177,8 +177,7 @@ namespace mm50simple
             {
                 get
                 {
-                    string ss = System.Windows.Forms.Application.StartupPath;
-                    return ss;
+                    return System.Windows.Forms.Application.StartupPath;
                 }
             }
             #endregion

@@ -11,8 +11,7 @@ namespace mm50simple.拡張
         public static string FolderPath()
         {
             //dllのPATHを返す
-            string a = Assembly.GetCallingAssembly().Location;
-            return Path.GetDirectoryName(a);
+            return Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
         }
 
     }

@@ -14,9 +14,8 @@ namespace mm50simple.拡張
             if(!mm40Database.ExistTable(ts)) return false;
             string tss = string.Format("select COUNT([危険因子_健診データ番号]) AS [c] from {0}", ts);
             var d = mm40Database.doSqlQuery(tss);
-            var l = mm40Database.sqlCLong(d.Rows[0][0]);
             // An existing but empty results table still counts as not judged.
-            return l > 0;
+            return mm40Database.sqlCLong(d.Rows[0][0]) > 0;
         }
     }
 }

@@ -14,11 +14,10 @@ namespace Norrevo.Multimarker.Utils
         {
             // GetCallingAssembly is read here, so the helper must be called directly by the
             // component being described.
-            Attribute customAttribute = Attribute.GetCustomAttribute(System.Reflection.Assembly.GetCallingAssembly(), typeof(System.Reflection.AssemblyFileVersionAttribute));
+            System.Reflection.AssemblyFileVersionAttribute attribute = (System.Reflection.AssemblyFileVersionAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetCallingAssembly(), typeof(System.Reflection.AssemblyFileVersionAttribute));
             // If the assembly lacks a file version attribute, the cast yields null and reading
             // Version throws.
-            System.Reflection.AssemblyFileVersionAttribute attribute2 = (System.Reflection.AssemblyFileVersionAttribute) customAttribute;
-            return attribute2.Version;
+            return attribute.Version;
         }
 
         public static string myAppTitle()
